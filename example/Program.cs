@@ -6,7 +6,7 @@ using System.Threading;
 using UnityEngine;
 
 public static class Levels {
-	public const float LoopLength = 100 * 0.103f;
+	const float LoopLength = 100 * 0.103f;
 
 	public static void Build(int level) {
 		if (level == 0) Title();

@@ -15,7 +15,7 @@ public class CurvySpline : MonoBehaviour {
 	float[] lengths;
 
 	public bool IsInitialized { get; private set; }
-	public float Length => lengths[lengths.Length - 1];
+	float Length => lengths[lengths.Length - 1];
 
 	void Start() {
 		points = transform.Cast<Transform>().Select(t => t.position).ToArray();
