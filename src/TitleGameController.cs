@@ -41,7 +41,7 @@ public class TitleGameController : MonoBehaviour {
 			if (alpha < 1) {
 				color.a = alpha;
 				fadeMaterial.SetColor ( "_Color",color);
-				jingle.volume -=  0.009f * Time.deltaTime;
+				jingle.volume -=  0.009f;
 			} else {
 				Application.LoadLevel (1);
 			}

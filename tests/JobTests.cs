@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -131,6 +132,10 @@ public class JobTests {
 		Step();
 		Enter("speed", "2.5");
 		Assert.Equal(2.5f, Belt.Speed);
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+		Enter("speed", "0.5");
+		CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+		Assert.Equal(0.5f, Belt.Speed);
 	}
 
 	[Fact]
