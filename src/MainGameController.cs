@@ -21,12 +21,12 @@ public class MainGameController : MonoBehaviour {
 	}
 	void FixedUpdate () {
         Color color = fadeMaterial.GetColor("_Color");
-		float flo = color.a;
+		float alpha = color.a;
 		// Alpha drops 0.005 per fixed step, so the fade takes 200 steps, about 4 seconds at the
 		// default 0.02 step.
-		flo -= 0.005f;
-		if(flo > 0) {
-			color.a = flo;
+		alpha -= 0.005f;
+		if(alpha > 0) {
+			color.a = alpha;
 			fadeMaterial.SetColor("_Color",color);
 		} else {
 			// Only this component is removed; the plane stays.
