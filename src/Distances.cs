@@ -145,11 +145,11 @@ public class Distances : MonoBehaviour {
 			rotationQuat = Quaternion.Euler(0, Random.Range(0, 360), 0);
 			plates.Add(plateObject.transform);
 		}
-		GameObject e = (GameObject)Instantiate(
+		GameObject sushiObject = (GameObject)Instantiate(
 											Sushi[idx], 
 											plateObject.transform.position,
 											rotationQuat);
-		e.transform.parent = plateObject.transform;
+		sushiObject.transform.parent = plateObject.transform;
 	}
 
 	Transform getConveyor(){
