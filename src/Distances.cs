@@ -79,8 +79,7 @@ public class Distances : MonoBehaviour {
 			conveyors [0] = Conveyor.transform;
 			tf [0] = 0;
 			dir [0] = Speed >= 0 ? 1 : -1;
-			float sc = 1;
-			Conveyor.transform.localScale = new Vector3 (sc*0.7f,sc*0.7f,sc*0.7f);
+			Conveyor.transform.localScale = new Vector3 (0.7f,0.7f,0.7f);
 			Conveyor.transform.position = Spline.InterpolateByDistance (0);
 
 			for (int i = 1; i < ConveyorAmount; i++){
