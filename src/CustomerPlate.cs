@@ -33,18 +33,18 @@ public  class CustomerPlate : MonoBehaviour {
 			// Integer Random.Range excludes the max, so each place gets 0, 1 or 2 plates, each
 			// 0.02 above the last.
 			for(int count = Random.Range(0, 3), i = 0; i < count;i++){
-				GameObject p = (GameObject)Instantiate (Plate, pp.transform.position + pp.transform.up * 0.02f * i,Quaternion.identity);
+				GameObject p = Instantiate (Plate, pp.transform.position + pp.transform.up * 0.02f * i,Quaternion.identity);
 				p.GetComponent<Renderer>().material = PlateMaterial [Random.Range (0, plateLength)];
 			}
 
 		}
 		foreach(GameObject sp in SushiPlaces){
 			// Every sushi place always gets a plate under its dish.
-			GameObject p = (GameObject)Instantiate (Plate, sp.transform.position,Quaternion.identity);
+			GameObject p = Instantiate (Plate, sp.transform.position,Quaternion.identity);
 			p.GetComponent<Renderer>().material = PlateMaterial [Random.Range (0, plateLength)];
 			int sushiIndex = Random.Range (0, sushiLength);	
 			Quaternion serveDirection = Quaternion.Euler (0, Random.Range (0, 360),0);
-			GameObject s = (GameObject)Instantiate (Sushi [sushiIndex], 
+			GameObject s = Instantiate (Sushi [sushiIndex], 
 				                    p.transform.position,serveDirection);
 
 

@@ -104,7 +104,7 @@ public class Distances : MonoBehaviour {
 
 			// The camera's own plate gets no sushi and is not added to plates, so it never
 			// wobbles.
-			GameObject plateObjectForCamera = (GameObject)Instantiate(
+			GameObject plateObjectForCamera = Instantiate(
 													Plate, 
 													conveyors[StartPos].transform.position, 
 													Quaternion.identity);
@@ -129,7 +129,7 @@ public class Distances : MonoBehaviour {
 		}
 	}
 	private void placeSushiAndPlateOnConveyor(int pos){
-		GameObject plateObject = (GameObject)Instantiate(
+		GameObject plateObject = Instantiate(
 										Plate, 
 										conveyors[pos].transform.position, 
 										Quaternion.identity);
@@ -144,7 +144,7 @@ public class Distances : MonoBehaviour {
 			rotationQuat = Quaternion.Euler(0, Random.Range(0, 360), 0);
 			plates.Add(plateObject.transform);
 		}
-		GameObject sushiObject = (GameObject)Instantiate(
+		GameObject sushiObject = Instantiate(
 											Sushi[idx], 
 											plateObject.transform.position,
 											rotationQuat);
