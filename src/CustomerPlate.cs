@@ -44,7 +44,7 @@ public  class CustomerPlate : MonoBehaviour {
 			p.GetComponent<Renderer>().material = PlateMaterial [Random.Range (0, plateLength)];
 			int sushiIndex = Random.Range (0, sushiLength);	
 			Quaternion serveDirection = Quaternion.Euler (0, Random.Range (0, 360),0);
-			GameObject s = Instantiate (Sushi [sushiIndex], 
+			Instantiate (Sushi [sushiIndex], 
 				                    p.transform.position,serveDirection);
 
 
