@@ -96,7 +96,7 @@ public class Distances : MonoBehaviour {
 			GameObject cameraRig = GameObject.Find("CardboardMain");
 			cameraRig.transform.parent = conveyors[StartPos];
 			cameraRig.transform.localPosition = new Vector3(0, 0.3f, 0);
-			cameraRig.transform.localRotation = Quaternion.Euler(0, 0, 0);
+			cameraRig.transform.localRotation = Quaternion.identity;
 
 			// The direction was taken from the sign of Speed above, so this must stay after the
 			// loop. MoveBy then always gets a positive magnitude.
@@ -139,7 +139,7 @@ public class Distances : MonoBehaviour {
 		int idx = Random.Range(0, sushiLength);
 		Quaternion rotationQuat;
 		if (pos == 0) {
-			rotationQuat = Quaternion.Euler(0, 0, 0);
+			rotationQuat = Quaternion.identity;
 		} else {
 			rotationQuat = Quaternion.Euler(0, Random.Range(0, 360), 0);
 			plates.Add(plateObject.transform);
